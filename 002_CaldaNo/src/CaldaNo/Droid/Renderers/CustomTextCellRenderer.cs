@@ -1,0 +1,33 @@
+using Android.Content;
+using Android.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using View = Android.Views.View;
+
+namespace CaldaNo.Droid.Renderers
+{
+    /// <summary>
+    /// Collapses rows whose TextCell has no text, so gaps in a list leave no visible space.
+    /// </summary>
+    public class CustomTextCellRenderer : TextCellRenderer
+    {
+        protected override View GetCellCore(Cell item, View convertView, ViewGroup parent, Context context)
+        {
+            var view = base.GetCellCore(item, convertView, parent, context) as ViewGroup;
+            // Assumes every cell handled here is a TextCell.
+            if (string.IsNullOrEmpty((item as TextCell).Text))
+            {
+                view.Visibility = ViewStates.Gone;
+                // Removing the children and clearing the height and padding stops a Gone row from
+                // keeping any size in the list.
+                while (view.ChildCount > 0)
+                {
+                    view.RemoveViewAt(0);
+                }
+                view.SetMinimumHeight(0);
+                view.SetPadding(0, 0, 0, 0);
+            }
+            return view;
+        }
+    }
+}
