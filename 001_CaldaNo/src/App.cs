@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using CaldaNo.Helpers;
-using CaldaNo.Services;
 using CaldaNo.Views;
 using CaldaNo.ViewModels;
 using System.Globalization;

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Windows.Input;
 
 namespace CaldaNo.Helpers
 {
@@ -31,6 +32,37 @@ namespace CaldaNo.Helpers
             if (Nullable.GetUnderlyingType(t) != null)
                 return true;
             return !t.GetTypeInfo().IsValueType;
+        }
+    }
+
+    /// <summary>
+    /// A command that is always enabled and runs its action with the parameter it is given.
+    /// </summary>
+    public class SimpleCommand : ICommand
+    {
+        private readonly Action<object> execute;
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public SimpleCommand(Action<object> execute)
+        {
+            this.execute = execute ?? throw new ArgumentNullException("execute");
+        }
+
+        public SimpleCommand(Action execute)
+            : this(o => execute())
+        {
+            if (execute == null) throw new ArgumentNullException("execute");
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            execute(parameter);
         }
     }
 }

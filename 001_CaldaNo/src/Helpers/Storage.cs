@@ -293,7 +293,7 @@ namespace CaldaNo.Helpers {
 				// mp3, and gets a thumbnail.
 				if (!string.IsNullOrEmpty(record.voucher)) {
 					string fullVoucherPath = System.IO.Path.Combine(Path, record.uuid + "." + record.extension);
-					var v = new Models.Voucher(record, fullVoucherPath, record.extension == "mp3" ? Models.Voucher.Type.Audio : Models.Voucher.Type.Image);
+					var v = new Models.Voucher(record, fullVoucherPath, record.extension == "mp3" ? Models.Voucher.Type.Audio : Models.Voucher.Type.Photo);
 					await DependencyService.Get<IPlatformTools>().CreateThumbnail(v.path, v.thumbnailPath, (int)App.ActualWidth);
 					record.vouchers.Add(v);
 					record.voucher = null;

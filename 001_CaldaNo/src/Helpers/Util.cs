@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CaldaNo.Models;
 using CaldaNo.Models.Projects;
 using Xamarin.Forms;
-using CaldaNo.Resources; 
 
 namespace CaldaNo.Helpers
 {

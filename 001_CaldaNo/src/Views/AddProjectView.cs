@@ -9,7 +9,6 @@ using CaldaNo.Models;
 using CaldaNo.Models.Projects;
 using CaldaNo.Helpers;
 using CaldaNo.Helpers.Extensions;
-using CaldaNo.Repositories;
 using CaldaNo.ViewModels;
 
 namespace CaldaNo.Views

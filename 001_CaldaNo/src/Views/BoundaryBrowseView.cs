@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using CaldaNo.Models;
 using CaldaNo.Models.Projects;
 using CaldaNo.Helpers;
-using CaldaNo.Repositories;
 
 namespace CaldaNo.Views
 {

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 using CaldaNo.Models.Projects;
 using CaldaNo.Models;
 using CaldaNo.ViewModels;

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 using CaldaNo.ViewModels;
 using CaldaNo.Models;
 using CaldaNo.Models.Projects;
@@ -43,8 +43,7 @@ namespace CaldaNo.Views
                 Padding = new Thickness(15, 15, 15, 0)
             };
 
-            // The camera button needs both a present camera and capture support. The gallery
-            // button below is gated only on IsTakePhotoSupported.
+            // The camera button needs both a present camera and capture support.
             if (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakePhotoSupported)
             {
                 var takePhotoButton = new Button
@@ -58,7 +57,7 @@ namespace CaldaNo.Views
                 content.Children.Add(takePhotoButton);
             }
 
-            if (CrossMedia.Current.IsTakePhotoSupported)
+            if (CrossMedia.Current.IsPickPhotoSupported)
             {
                 var pickPhotoButton = new Button
                 {
