@@ -20,8 +20,15 @@ namespace CaldaNo.Host
 
         public Task<bool> CreateThumbnail(string source, string destination, int width)
         {
-            File.Copy(source, destination, true);
-            return Task.FromResult(true);
+            try
+            {
+                File.Copy(source, destination, true);
+                return Task.FromResult(true);
+            }
+            catch (Exception)
+            {
+                return Task.FromResult(false);
+            }
         }
 
         public void Quit() => phone.Quit();

@@ -32,7 +32,7 @@ namespace CaldaNo.Host
         readonly StringBuilder log = new StringBuilder();
         AlertArguments alert;
         Page shown;
-        List<(string name, Action act)> controls = new List<(string, Action)>();
+        List<(string name, Action act, object target)> controls = new List<(string, Action, object)>();
 
         public Phone(string storagePath, string serverUrl)
         {
@@ -112,7 +112,7 @@ namespace CaldaNo.Host
                 switch (verb)
                 {
                     case "": case "show": break;
-                    case "tap": Ui.Invoke(() => Find(rest).act()); break;
+                    case "tap": Ui.Invoke(() => (Find(rest).act ?? throw new ArgumentException("nothing to tap there"))()); break;
                     case "type": case "pick":
                         var (target, value) = SplitTarget(rest);
                         Ui.Invoke(() => Set(Find(target), verb, value));
@@ -160,7 +160,7 @@ namespace CaldaNo.Host
             return (parts[0], parts.Length > 1 ? parts[1] : "");
         }
 
-        (string name, Action act) Find(string target)
+        (string name, Action act, object target) Find(string target)
         {
             target = target.Trim('"');
             if (int.TryParse(target, out var i) && i >= 1 && i <= controls.Count) return controls[i - 1];
@@ -170,13 +170,9 @@ namespace CaldaNo.Host
             return found;
         }
 
-        // type, pick and toggle reach the control through the action's target object.
-        object settingTarget;
-        void Set((string name, Action act) control, string verb, string value)
+        void Set((string name, Action act, object target) control, string verb, string value)
         {
-            settingTarget = null;
-            control.act();
-            switch (settingTarget)
+            switch (control.target)
             {
                 case Entry entry when verb == "type": entry.Text = value; break;
                 case Editor editor when verb == "type": editor.Text = value; break;
@@ -212,7 +208,7 @@ namespace CaldaNo.Host
             lock (log) { sb.Append(log); log.Clear(); }
             Ui.Invoke(() =>
             {
-                controls = new List<(string, Action)>();
+                controls = new List<(string, Action, object)>();
                 var page = TopPage;
                 sb.AppendLine("==== " + (page.Title ?? page.GetType().Name) + " ====");
                 Walk(sb, page is ContentPage cp ? cp.Content : null, "", false);
@@ -235,9 +231,9 @@ namespace CaldaNo.Host
             a.SetResult(result);
         }
 
-        void Control(StringBuilder sb, string indent, string text, string name, Action act)
+        void Control(StringBuilder sb, string indent, string text, string name, Action act, object target = null)
         {
-            controls.Add((name, act));
+            controls.Add((name, act, target));
             sb.AppendLine(indent + "(" + controls.Count + ") " + text);
         }
 
@@ -251,16 +247,16 @@ namespace CaldaNo.Host
                     if (!inRow && !string.IsNullOrEmpty(LabelText(label))) sb.AppendLine(indent + LabelText(label));
                     break;
                 case Entry entry:
-                    Control(sb, indent, "[entry] " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text) + off, null, () => settingTarget = entry);
+                    Control(sb, indent, "[entry] " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text) + off, null, null, entry);
                     break;
                 case Editor editor:
-                    Control(sb, indent, "[editor] " + editor.Text + off, null, () => settingTarget = editor);
+                    Control(sb, indent, "[editor] " + editor.Text + off, null, null, editor);
                     break;
                 case Switch sw:
-                    Control(sb, indent, "[switch " + (sw.IsToggled ? "on" : "off") + "]" + off, null, () => settingTarget = sw);
+                    Control(sb, indent, "[switch " + (sw.IsToggled ? "on" : "off") + "]" + off, null, () => sw.IsToggled = !sw.IsToggled, sw);
                     break;
                 case Picker picker:
-                    Control(sb, indent, "[picker] " + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "(none)") + "  options: " + string.Join(" | ", picker.Items) + off, null, () => settingTarget = picker);
+                    Control(sb, indent, "[picker] " + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "(none)") + "  options: " + string.Join(" | ", picker.Items) + off, null, null, picker);
                     break;
                 case Button button:
                     var name = !string.IsNullOrEmpty(button.Text) ? button.Text : FileName(button.ImageSource);

@@ -43,7 +43,7 @@ namespace CaldaNo.Views
 				{
 					Padding = new Thickness(15, 15, 15, 15),
 					Children = {
-						addButton
+						updateButton, addButton
 					}
 				},
 				HasUnevenRows = true,
