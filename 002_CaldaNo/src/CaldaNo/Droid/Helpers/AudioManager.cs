@@ -3,6 +3,8 @@ using CaldaNo.Helpers;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CaldaNo.Droid.Helpers.AudioManager))]
+
 namespace CaldaNo.Droid.Helpers
 {
     /// <summary>

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Application = Android.App.Application;
 using Environment = Android.OS.Environment;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CaldaNo.Droid.Helpers.PlatformTools))]
+
 namespace CaldaNo.Droid.Helpers
 {
     class PlatformTools : IPlatformTools

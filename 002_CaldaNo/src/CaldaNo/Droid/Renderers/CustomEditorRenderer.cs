@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(CaldaNo.Droid.Renderers.CustomEditorRenderer))]
+
 namespace CaldaNo.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(Picker), typeof(CaldaNo.Droid.Renderers.CustomPickerRenderer))]
+
 namespace CaldaNo.Droid.Renderers
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(TextCell), typeof(CaldaNo.Droid.Renderers.CustomTextCellRenderer))]
+
 namespace CaldaNo.Droid.Renderers
 {
     /// <summary>
