@@ -80,7 +80,12 @@ namespace CaldaNo.Tests
 
         public string Do(params string[] commands)
         {
-            foreach (var command in commands) LastScreen = Phone.Do(command);
+            foreach (var command in commands)
+            {
+                LastScreen = Phone.Do(command);
+                Assert.DoesNotContain("(nothing on screen called", LastScreen);
+                Assert.DoesNotContain("(cannot ", LastScreen);
+            }
             Assert.Empty(Phone.Crashes);
             return LastScreen;
         }
