@@ -42,7 +42,7 @@ namespace CaldaNo.Host
         }
 
         /// <summary>What MainActivity.OnCreate and the activity's start do.</summary>
-        public string Start()
+        public void Start()
         {
             Ui.Invoke(() =>
             {
@@ -68,7 +68,6 @@ namespace CaldaNo.Host
                 nav.SendAppearing();
                 ShowTop();
             });
-            return Screen();
         }
 
         public void Log(string line) { lock (log) log.AppendLine(line); }

@@ -73,7 +73,7 @@ namespace CaldaNo.Tests
             Configuration.settings = new Models.Settings();
             CrossGeolocator.Current.StopListeningAsync().Wait();
             Phone = new Phone(storagePath ?? Server.Temp("phone"), Server.Url);
-            LastScreen = Phone.Start();
+            Phone.Start();
             Phone.WaitIdle();
             LastScreen = Phone.Screen();
         }
