@@ -8,7 +8,7 @@ namespace CaldaNo.Host
     {
         static int Main(string[] args)
         {
-            string server = Environment.GetEnvironmentVariable("CALDANO_SERVER");
+            string server = Environment.GetEnvironmentVariable("CALDANO_SERVER") ?? "http://127.0.0.1:5080";
             string storage = Environment.GetEnvironmentVariable("CALDANO_STORAGE") ?? "phone-storage";
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
