@@ -236,6 +236,7 @@ namespace CaldaNo.Helpers {
 				}
 				var file = await folder.GetFileAsync(filename);
 				await file.DeleteAsync();
+				return true;
 			} catch (Exception) { }
 			return false;
 		}

@@ -65,9 +65,9 @@ namespace CaldaNo.ViewModels
                     locator.PositionChanged += UpdateLocation;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
         public async Task StopListening()
@@ -100,8 +100,8 @@ namespace CaldaNo.ViewModels
 
         async void OnContinueClicked()
         {
-            // This check has no lower bound, unlike accurateEnough, so an accuracy of 0 passes it.
-            if (record.accuracy > GetRequiredAccuracy()) { return; }
+            // The same check as accurateEnough, so a record with no fix yet never goes on.
+            if (!accurateEnough) { return; }
             // Boundary choice comes first, then taxon groups; a project with no groups goes
             // straight to the voucher screen.
             if (project.boundary != null && project.boundary.Count > 0)

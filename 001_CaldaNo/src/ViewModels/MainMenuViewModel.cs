@@ -115,8 +115,8 @@ namespace CaldaNo.ViewModels
         {
             try
             {
-                // The email and API key go into the query string as they are, with no escaping.
-                Device.OpenUri(new Uri(Configuration.baseURL + "/submit?email=" + Configuration.settings.email + "&apikey=" + Configuration.settings.apikey));
+                // The email and API key are escaped for the query string.
+                Device.OpenUri(new Uri(Configuration.baseURL + "/submit?email=" + System.Net.WebUtility.UrlEncode(Configuration.settings.email) + "&apikey=" + System.Net.WebUtility.UrlEncode(Configuration.settings.apikey)));
             }
             catch (Exception) { }
         }

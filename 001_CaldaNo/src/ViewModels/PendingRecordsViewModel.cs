@@ -23,7 +23,7 @@ namespace CaldaNo.ViewModels
                 // The count and empty flags all read _Records, so they are refreshed whenever the
                 // list is replaced.
                 OnPropertyChanged("Records");
-                OnPropertyChanged("Count");
+                OnPropertyChanged("RecordCount");
                 OnPropertyChanged("HaveRecords");
                 OnPropertyChanged("HaveNoRecords");
             }

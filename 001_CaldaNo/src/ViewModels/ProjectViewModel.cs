@@ -69,9 +69,9 @@ namespace CaldaNo.ViewModels
 
             try
             {
-                // The logo path is built without checking the file, so HasLogo can be true even
-                // when no file exists.
-                Logo = ImageSource.FromFile(Path.Combine(Storage.folder.Path, project.uuid + ".logo"));
+                // HasLogo is true only when the downloaded logo file exists.
+                var logofile = Path.Combine(Storage.folder.Path, project.uuid + ".logo");
+                Logo = File.Exists(logofile) ? ImageSource.FromFile(logofile) : null;
             }
             catch (Exception)
             {
@@ -89,7 +89,13 @@ namespace CaldaNo.ViewModels
                 LoadingText = "Downloading project configuration: " + bytes.ToString();
             });
 
-            await Storage.DownloadProject(project.uuid, project.configurationUrl);
+            // A failed download is shown, and settings are left as they were.
+            if (!await Storage.DownloadProject(project.uuid, project.configurationUrl))
+            {
+                IsLoading = false;
+                await DisplayAlert("Error", "Error downloading configuration", "Ok");
+                return;
+            }
 
             bool setdefaultproject = SetDefaultProject;
             if (!setdefaultproject)

@@ -19,7 +19,7 @@ namespace CaldaNo.Views
 	/// </summary>
 	public class AddProjectView : ContentPage
 	{
-		List<ProjectEntry> projects;
+		List<ProjectEntry> projects = new List<ProjectEntry>();
         ProjectsViewModel vm = new ProjectsViewModel();
 
         Entry filter = new Entry();
@@ -157,8 +157,14 @@ namespace CaldaNo.Views
                 vm.LoadingText = "Downloading project configuration: " + $"{bytes}";
             };
 
-            // Every install gets a new UUID, then settings are saved before the page pops back.
-            await Storage.DownloadProject(Util.GenerateUuid(), selectedItem.configurationUrl);
+            // Every install gets a new UUID, then settings are saved before the page pops back; a
+            // failed download is shown and the page stays.
+            if (!await Storage.DownloadProject(Util.GenerateUuid(), selectedItem.configurationUrl))
+            {
+                vm.IsLoading = false;
+                await DisplayAlert("Error", "Error downloading configuration", "Ok");
+                return;
+            }
             
             vm.LoadingText = "Saving settings";
             await Configuration.SaveSettings();

@@ -185,8 +185,8 @@ namespace CaldaNo.Views
             try
             {
                 vm.LoadingText              = "Downloading configuration";
-                // The handler is static, so it is cleared after a successful download; the failure
-                // path skips that reset.
+                // The handler is static, so it is cleared after a successful download and on
+                // failure.
                 Http.DownloadProgress       = (bytes, totalBytes) => vm.LoadingText = "Downloading configuration: " + bytes;
 
                 var success = await Storage.DownloadProject(project.uuid, entryURL.Text);
@@ -221,6 +221,7 @@ namespace CaldaNo.Views
             }
             catch (Exception e)
             {
+                Http.DownloadProgress = null;
                 await DisplayAlert("Error", e.Message, "Ok");
             }
 

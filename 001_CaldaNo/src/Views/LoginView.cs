@@ -154,6 +154,7 @@ namespace CaldaNo.Views
 				success = true;
 
 			}catch (Exception e){
+				Http.DownloadProgress = null;
 				await DisplayAlert ("Error", e.Message, "Ok");
 			}
 

@@ -72,7 +72,6 @@ namespace CaldaNo.Views
 					newRecordButton,
 					newRecordForButton,
 					pastRecordButton,
-					pastRecordButton,
 					pendingRecordsButton,
 					settingsButton,
 					versionLabel

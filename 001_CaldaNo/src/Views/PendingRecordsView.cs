@@ -109,7 +109,9 @@ namespace CaldaNo.Views
 					records.Where(r => Configuration.settings.projects.ContainsKey(r.project)).OrderBy (r => r.time)
 				);
 
-			}catch(Exception e){}
+			}catch(Exception e){
+				await DisplayAlert ("Error", e.Message, "Ok");
+			}
 
 			vm.IsLoading = false;
 		}

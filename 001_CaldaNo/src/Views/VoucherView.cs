@@ -209,20 +209,26 @@ namespace CaldaNo.Views
             vm.LoadingText = "Processing...";
             vm.IsLoading = true;
 
-            // SaveToAlbum also keeps a copy in the device gallery. A null result means the user
-            // cancelled, and no voucher is added.
-            var photo = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+            try
             {
-                SaveToAlbum = true
-            });
+                // SaveToAlbum also keeps a copy in the device gallery. A null result means the user
+                // cancelled, and no voucher is added.
+                var photo = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                {
+                    SaveToAlbum = true
+                });
 
-            if (photo != null)
+                if (photo != null)
+                {
+                    await vm.AddVoucher(photo.Path, Voucher.Type.Photo);
+                }
+            }
+            catch (Exception e)
             {
-                await vm.AddVoucher(photo.Path, Voucher.Type.Photo);
+                await DisplayAlert("Error", e.Message, "Ok");
             }
 
-            // The loading overlay is cleared only on normal completion. If the capture or
-            // AddVoucher throws, IsLoading stays true.
+            // The loading overlay is cleared whether the capture succeeds or fails.
             vm.IsLoading = false;
         }
 
@@ -231,11 +237,18 @@ namespace CaldaNo.Views
             vm.LoadingText = "Processing...";
             vm.IsLoading = true;
 
-            var image = await CrossMedia.Current.PickPhotoAsync();
-
-            if (image != null)
+            try
             {
-                await vm.AddVoucher(image.Path, Voucher.Type.Photo);
+                var image = await CrossMedia.Current.PickPhotoAsync();
+
+                if (image != null)
+                {
+                    await vm.AddVoucher(image.Path, Voucher.Type.Photo);
+                }
+            }
+            catch (Exception e)
+            {
+                await DisplayAlert("Error", e.Message, "Ok");
             }
 
             vm.IsLoading = false;
@@ -265,7 +278,7 @@ namespace CaldaNo.Views
             }
             catch (Exception e)
             {
-
+                await DisplayAlert("Error", e.Message, "Ok");
             }
         }
 
