@@ -72,8 +72,10 @@ namespace CaldaNo.Droid.Helpers
             }
             catch (Exception ex)
             {
-                // Only recording failures store a message in lastError; the other methods just
-                // return false.
+                // Failures to start or stop recording and to start playing store a message in
+                // lastError; Reset returns the recorder to its idle state so a later
+                // StartRecording can set it up again.
+                recorder.Reset();
                 lastError = ex.Message;
             }
             return false;
@@ -95,9 +97,13 @@ namespace CaldaNo.Droid.Helpers
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // A stop that fails, as it does right after a start, still leaves the recorder
+                // reset and not recording.
+                recorder.Reset();
+                isRecording = false;
+                lastError = ex.Message;
             }
             return false;
         }
@@ -119,9 +125,11 @@ namespace CaldaNo.Droid.Helpers
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // A file that cannot be played leaves the player reset for the next one.
+                player.Reset();
+                lastError = ex.Message;
             }
 
             return false;

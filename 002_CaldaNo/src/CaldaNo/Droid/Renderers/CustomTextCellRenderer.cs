@@ -15,7 +15,8 @@ namespace CaldaNo.Droid.Renderers
     {
         protected override View GetCellCore(Cell item, View convertView, ViewGroup parent, Context context)
         {
-            var view = base.GetCellCore(item, convertView, parent, context) as ViewGroup;
+            // A row collapsed below has lost its children, so it is never reused for another cell.
+            var view = base.GetCellCore(item, convertView?.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
             // Assumes every cell handled here is a TextCell.
             if (string.IsNullOrEmpty((item as TextCell).Text))
             {
