@@ -58,8 +58,8 @@ namespace CaldaNo.Helpers {
 						var uuid = Path.GetFileNameWithoutExtension(oldProjects[i].Path);
 						if (!settings.projects.ContainsKey(uuid)) {
 							var p = await Storage.LoadProject(uuid);
-							var e = new Models.Projects.ProjectEntry() { uuid = uuid, name = p.name, description = p.description, configurationUrl = p.configurationUrl, submissionUrl = p.submissionUrl };
-							settings.projects[uuid] = e;
+							var entry = new Models.Projects.ProjectEntry() { uuid = uuid, name = p.name, description = p.description, configurationUrl = p.configurationUrl, submissionUrl = p.submissionUrl };
+							settings.projects[uuid] = entry;
 						}
 					}
 				// totally new installation

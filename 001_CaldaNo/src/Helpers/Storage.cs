@@ -164,12 +164,12 @@ namespace CaldaNo.Helpers {
 				var filename = uuid + ".project";
 				var file = await folder.CreateFileAsync(filename, CreationCollisionOption.ReplaceExisting);
 				await file.WriteAllTextAsync(JsonConvert.SerializeObject(project));
-				var e = new Models.Projects.ProjectEntry() { uuid = uuid, name = project.name, description = project.description, configurationUrl = url, submissionUrl = project.submissionUrl };
+				var entry = new Models.Projects.ProjectEntry() { uuid = uuid, name = project.name, description = project.description, configurationUrl = url, submissionUrl = project.submissionUrl };
 				if (Configuration.settings.projects.ContainsKey(uuid)) {
 					// Recent taxa survive a re-download of the same project.
-					e.recentTaxa = Configuration.settings.projects[uuid].recentTaxa;
+					entry.recentTaxa = Configuration.settings.projects[uuid].recentTaxa;
 				}
-				Configuration.settings.projects[uuid] = e;
+				Configuration.settings.projects[uuid] = entry;
 				if (!string.IsNullOrEmpty(project.logo)) {
 					await Http.DownloadFile(project.logo, uuid + ".logo");
 				} else {
@@ -326,8 +326,8 @@ namespace CaldaNo.Helpers {
 					v.path = destination;
 				}
 			}
-			var file2 = await folder.CreateFileAsync(record.uuid + ".record", CreationCollisionOption.ReplaceExisting);
-			await file2.WriteAllTextAsync(JsonConvert.SerializeObject(record));
+			var recordFile = await folder.CreateFileAsync(record.uuid + ".record", CreationCollisionOption.ReplaceExisting);
+			await recordFile.WriteAllTextAsync(JsonConvert.SerializeObject(record));
 			return true;
 		}
 

@@ -60,10 +60,10 @@ namespace CaldaNo.ViewModels
             // entry.
             if (boundaries.Count < 1) throw new Exception("Could not generate list");
 
-            var tempType = boundaries[0].type;
+            var firstType = boundaries[0].type;
             // Capitalises the first letter for the heading, for example "county" becomes "County".
             // An empty type string would throw here.
-            type = char.ToUpper(tempType[0]) + tempType.Substring(1);
+            type = char.ToUpper(firstType[0]) + firstType.Substring(1);
         }
     }
 }

@@ -57,10 +57,10 @@ namespace CaldaNo.ViewModels
             // Throws on an empty child list; the rank title below reads element 0.
             if (this.taxa.Count < 1) throw new System.Exception("Could not generate list");
 
-            string tmp = taxa[0].rank;
+            string firstRank = taxa[0].rank;
             // The title comes from the first child's rank, with its first letter capitalised; an
             // empty rank string would throw here.
-            this.rank = char.ToUpper(tmp[0]) + tmp.Substring(1);
+            this.rank = char.ToUpper(firstRank[0]) + firstRank.Substring(1);
         }
     }
 }

@@ -25,10 +25,10 @@ namespace CaldaNo.Views
 
             // A boundaryId of 0 means no region is chosen yet, so the list starts at the top
             // level; otherwise it shows the children of the current choice.
-            var boundaryTypes = record.boundaryId == 0 ? project.GetTopLevelBoundaries() : project.boundary[record.boundaryId].children;
+            var boundaryIds = record.boundaryId == 0 ? project.GetTopLevelBoundaries() : project.boundary[record.boundaryId].children;
 
             var boundaryList = new ObservableCollection<Boundary>();
-            foreach (var b in boundaryTypes)
+            foreach (var b in boundaryIds)
             {
                 boundaryList.Add(project.boundary[b]);
             }
@@ -50,14 +50,14 @@ namespace CaldaNo.Views
                         FontAttributes = FontAttributes.Bold,
 					};
 					labelName.SetBinding(Label.TextProperty, "name");
-                    Label labelDescription = new Label {
+                    Label labelType = new Label {
 					};
-					labelDescription.SetBinding(Label.TextProperty, "type");
+					labelType.SetBinding(Label.TextProperty, "type");
 
 					return new ViewCell { View = new StackLayout {
 						Padding = new Thickness (15, 5, 15, 5),
 						Spacing = 1,
-						Children = { labelName, labelDescription }
+						Children = { labelName, labelType }
 					}
 					};
 				})

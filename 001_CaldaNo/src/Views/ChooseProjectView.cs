@@ -77,8 +77,8 @@ namespace CaldaNo.Views {
                 }
 
                 // Each pick starts a new record tied to the current project.
-                Record e = new Record(currApp.currentProjectUuid);
-                await Navigation.PushAsync(new LocationView(currApp.currentProject, e));
+                Record record = new Record(currApp.currentProjectUuid);
+                await Navigation.PushAsync(new LocationView(currApp.currentProject, record));
             } catch (Exception ex) {
                 await DisplayAlert("Error", ex.Message, "Ok");
             }

@@ -26,7 +26,7 @@ namespace CaldaNo.Views
         private Entry entryApikey;
         private Entry entryURL;
         private Switch switchDefault;
-        private Button buttonScaneCode;
+        private Button buttonScanCode;
         private Button buttonSaveSettings;
         private Button buttonDeleteProject;
         private Button buttonCancel;
@@ -40,7 +40,7 @@ namespace CaldaNo.Views
             entryApikey = new Entry() { IsPassword = true };
             entryURL = new Entry();
             switchDefault = new Switch();
-            buttonScaneCode = new Button() { Text = "Scan QR Code" };
+            buttonScanCode = new Button() { Text = "Scan QR Code" };
             buttonSaveSettings = new Button() { Text = "Save Settings" };
             buttonDeleteProject = new Button() { Text = "Delete This Project" };
             buttonCancel = new Button() { Text = "Cancel" };
@@ -73,7 +73,7 @@ namespace CaldaNo.Views
             entryApikey.Text        = project.apikey;
             entryURL.Text           = project.configurationUrl;
 
-            buttonScaneCode.Clicked += OnScanCodeClicked;
+            buttonScanCode.Clicked += OnScanCodeClicked;
             buttonSaveSettings.Clicked += OnSaveSettingsClicked;
             buttonDeleteProject.Clicked += OnDeleteProjectClicked;
             buttonCancel.Clicked += OnCancelClicked;
@@ -133,7 +133,7 @@ namespace CaldaNo.Views
                         }
                     },
 
-                    buttonScaneCode,
+                    buttonScanCode,
 
                     buttonSaveSettings,
                     buttonDeleteProject,

@@ -106,11 +106,11 @@ namespace CaldaNo.Views
 
 			// True when the default project is missing: no uuid is set, or neither a ".project"
 			// file nor a "service-<uuid>.json" file exists.
-			var defaultProject = (String.IsNullOrEmpty (Configuration.settings.defaultProject))
+			var noDefaultProject = (String.IsNullOrEmpty (Configuration.settings.defaultProject))
 				|| !(await Storage.Exists (Configuration.settings.defaultProject + ".project")
 					|| await Storage.Exists ("service-" + Configuration.settings.defaultProject + ".json"));
 
-			if (defaultProject) {
+			if (noDefaultProject) {
 				await Navigation.PushAsync (new CustomProjectView (new ProjectEntry(), true));
 				// The setup page replaces this one instead of stacking on it.
 				Navigation.RemovePage (this);

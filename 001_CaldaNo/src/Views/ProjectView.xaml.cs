@@ -32,12 +32,12 @@ namespace CaldaNo.Views
 			// model's Name.
 			Title = project.name;
 
-			var logoLabel = new Label
+			var nameLabel = new Label
 			{
 				FontAttributes = FontAttributes.Bold
 			};
 
-			logoLabel.SetBinding(Label.TextProperty, "Name");
+			nameLabel.SetBinding(Label.TextProperty, "Name");
 
 			var descriptionLabel = new Label();
 
@@ -81,7 +81,7 @@ namespace CaldaNo.Views
 				Padding = new Thickness(15, 15, 15, 15),
 				Children = {
 					logoImage,
-					logoLabel,
+					nameLabel,
 					descriptionLabel,
 					new StackLayout {
 						Padding = new Thickness(0, 15, 0, 15),

@@ -201,21 +201,21 @@ namespace CaldaNo.Views
 						}
 
 
-						SubmissionResponse s = await Http.FetchJson<SubmissionResponse>(project.submissionUrl, content);
+						SubmissionResponse response = await Http.FetchJson<SubmissionResponse>(project.submissionUrl, content);
 
-						if (s == null)
+						if (response == null)
 							throw new Exception("Response was null.");
 
-						if (s.error != 0)
+						if (response.error != 0)
 						{
 							vm.failure = true;
 
-							throw new Exception(s.message);
+							throw new Exception(response.message);
 						}
 
 						// The record is deleted using the uuid the server echoes back, so a record
 						// stays on the device until the server accepts it.
-						await Storage.DeleteRecord(s.uuid);
+						await Storage.DeleteRecord(response.uuid);
 					}
 					catch (Exception e)
 					{

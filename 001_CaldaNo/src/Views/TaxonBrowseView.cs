@@ -52,11 +52,11 @@ namespace CaldaNo.Views
 						FontAttributes = FontAttributes.Bold
 					};
 					lblName.SetBinding(Label.TextProperty, "name");
-					Label latLabel = new Label
+					Label latinLabel = new Label
 					{
 						FontAttributes = FontAttributes.Italic
 					};
-					latLabel.SetBinding(Label.TextProperty, "taxon");
+					latinLabel.SetBinding(Label.TextProperty, "taxon");
 
 					ViewCell vc = new ViewCell
 					{
@@ -66,7 +66,7 @@ namespace CaldaNo.Views
 							Spacing = 1,
 							Children =
 							{
-								latLabel,
+								latinLabel,
 								lblName
 							}
 						}

@@ -99,7 +99,7 @@ namespace CaldaNo.Views
         protected override async void OnAppearing()
         {
             // Focusing the entry on each appearance puts the cursor in the query box when the page
-            // is first shown and when the user comes back from the evidence step.
+            // is first shown and when the user comes back from the voucher step.
             queryEntry.Focus();
         }
 

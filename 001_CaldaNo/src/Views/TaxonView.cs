@@ -150,7 +150,7 @@ namespace CaldaNo.Views
 			record.taxon = string.Empty;
 
 			// The push is not awaited, so a second tap before the page appears can push the
-			// evidence page twice.
+			// voucher page twice.
 			Navigation.PushAsync(new VoucherView(project, record));
 		}
     }

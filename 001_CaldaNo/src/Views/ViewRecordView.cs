@@ -106,21 +106,21 @@ namespace CaldaNo.Views
                     // from the parent.
                     playButton.BindingContext = voucher;
 
-                    var pauseButton = new Button
+                    var stopPlayButton = new Button
                     {
                         Image = "Stop.png",
                         HorizontalOptions = LayoutOptions.FillAndExpand
                     };
-                    pauseButton.Command = vm.StopPlaying;
-                    pauseButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-                    pauseButton.SetBinding(Button.IsEnabledProperty, new Binding("isPlaying"));
-                    pauseButton.BindingContext = voucher;
+                    stopPlayButton.Command = vm.StopPlaying;
+                    stopPlayButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+                    stopPlayButton.SetBinding(Button.IsEnabledProperty, new Binding("isPlaying"));
+                    stopPlayButton.BindingContext = voucher;
                     
                     content.Children.Add(new StackLayout
                     {
                         Children = {
                             playButton,
-                            pauseButton
+                            stopPlayButton
                         },
                         Padding = new Thickness(15, 15, 15, 15),
                         Orientation = StackOrientation.Horizontal,

@@ -131,14 +131,14 @@ namespace CaldaNo.Views
                 playButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
                 playButton.SetBinding(Button.IsEnabledProperty, new Binding("isNotPlaying"));
                 
-                var pauseButton = new Button
+                var stopPlayButton = new Button
                 {
                     Image = "Stop.png",
                     HorizontalOptions = LayoutOptions.FillAndExpand
                 };
-                pauseButton.Command = vm.StopPlaying;
-                pauseButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-                pauseButton.SetBinding(Button.IsEnabledProperty, new Binding("isPlaying"));
+                stopPlayButton.Command = vm.StopPlaying;
+                stopPlayButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+                stopPlayButton.SetBinding(Button.IsEnabledProperty, new Binding("isPlaying"));
                 
                 var deleteButton = new Button
                 {
@@ -155,7 +155,7 @@ namespace CaldaNo.Views
                         new StackLayout {
                             Children = {
                                 playButton,
-                                pauseButton
+                                stopPlayButton
                             }, 
                             Orientation = StackOrientation.Horizontal,
                             HorizontalOptions = LayoutOptions.FillAndExpand

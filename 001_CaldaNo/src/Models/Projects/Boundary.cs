@@ -64,7 +64,7 @@ namespace CaldaNo.Models.Projects
                 if (_level == 0 && this.parent > 0)
                 {
                     _level = 0;
-                    for (var tmp = this.id; project.boundary[tmp].parent > 0; tmp = project.boundary[tmp].parent)
+                    for (var boundaryId = this.id; project.boundary[boundaryId].parent > 0; boundaryId = project.boundary[boundaryId].parent)
                     {
                         _level++;
                     }

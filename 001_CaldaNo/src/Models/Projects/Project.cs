@@ -56,7 +56,7 @@ namespace CaldaNo.Models.Projects
         /// </summary>
         public List<int> GetTopLevelBoundaries()
         {
-            var tmp = new List<int>();
+            var topLevel = new List<int>();
 
             if (this.boundary != null)
             {
@@ -64,12 +64,12 @@ namespace CaldaNo.Models.Projects
                 {
                     if (bound.Value.parent == 0)
                     {
-                        tmp.Add(bound.Key);
+                        topLevel.Add(bound.Key);
                     }
                 }
             }
 
-            return tmp;
+            return topLevel;
         }
     }
 }
