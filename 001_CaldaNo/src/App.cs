@@ -41,7 +41,7 @@ namespace CaldaNo
 
 
             //Set nav bar to white for android
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 (MainPage as NavigationPage).BarTextColor = Color.FromHex("#eeeeee");
             }

@@ -34,9 +34,9 @@ namespace CaldaNo.Helpers {
 			try {
 				// handle upgrading from old setting format
 				if (await Storage.Exists("settings.json")) {
-					settings = JsonConvert.DeserializeObject<Models.Settings>((await (await Storage.folder.GetFileAsync("settings.json")).ReadAllTextAsync()));
+					settings = JsonConvert.DeserializeObject<Models.Settings>(await (await Storage.folder.GetFileAsync("settings.json")).ReadAllTextAsync());
 				} else if (await Storage.Exists("config.json")) {
-					var oldSettings = JsonConvert.DeserializeObject<Models.SettingsV1>((await (await Storage.folder.GetFileAsync("config.json")).ReadAllTextAsync()));
+					var oldSettings = JsonConvert.DeserializeObject<Models.SettingsV1>(await (await Storage.folder.GetFileAsync("config.json")).ReadAllTextAsync());
 					settings = new Models.Settings();
 					settings.defaultProject = oldSettings.defaultProject;
 					// Each service entry of the old format becomes one project entry under the

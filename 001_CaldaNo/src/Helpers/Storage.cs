@@ -275,7 +275,7 @@ namespace CaldaNo.Helpers {
 		}
 
 		public static async Task<Models.Record> LoadRecord(IFile file) {
-			var record = JsonConvert.DeserializeObject<Models.Record>((await file.ReadAllTextAsync()));
+			var record = JsonConvert.DeserializeObject<Models.Record>(await file.ReadAllTextAsync());
 			if (!string.IsNullOrEmpty(record.service)) {
 				record.project = record.service;
 				record.service = null;
@@ -283,7 +283,7 @@ namespace CaldaNo.Helpers {
 				// offset as the project conversion maps them to current keys.
 				for (int i = 0; i <= 5; i++) {
 					var key = "boundary" + i;
-					if (record.v1Data.ContainsKey(key) && !string.IsNullOrEmpty((record.v1Data[key]).ToString())) {
+					if (record.v1Data.ContainsKey(key) && !string.IsNullOrEmpty(record.v1Data[key].ToString())) {
 						var realId = Convert.ToInt32(record.v1Data[key]);
 						var realKey = i * 1000000 + realId;
 						record.SetBoundary(i, realKey);

@@ -51,11 +51,11 @@ namespace CaldaNo.Views {
 
             Content = lv;
 
-            ((ListView)Content).ItemTapped += (object sender, ItemTappedEventArgs args) => {
+            lv.ItemTapped += (object sender, ItemTappedEventArgs args) => {
                 ((ListView)sender).SelectedItem = null;
             };
 
-            ((ListView)Content).ItemSelected += async (object sender, SelectedItemChangedEventArgs args) => {
+            lv.ItemSelected += async (object sender, SelectedItemChangedEventArgs args) => {
                 Boundary boundary = args.SelectedItem as Boundary;
 
                 if (boundary == null) { return; }

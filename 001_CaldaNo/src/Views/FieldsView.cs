@@ -44,21 +44,21 @@ namespace CaldaNo.Views
                 {
                     case "string":
                         fields[field.Key]   = new Entry() { Text = record[field.Key] };
-                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, (Entry)fields[field.Key], field.Value.required));
+                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, fields[field.Key], field.Value.required));
                         break;
                     case "number":
                         fields[field.Key]   = new Entry() { Text = record[field.Key], Keyboard = Keyboard.Numeric };
-                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, (Entry)fields[field.Key], field.Value.required));
+                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, fields[field.Key], field.Value.required));
                         break;
                     case "text":
                         fields[field.Key]   = new Editor() { Text = record[field.Key], HeightRequest = 100 };
-                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, (Editor)fields[field.Key], field.Value.required));
+                        layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, fields[field.Key], field.Value.required));
                         break;
                     case "boolean":
                         // A stored boolean counts as on when it is "true" or "1"; it is always
                         // written back as "true" or "false".
                         fields[field.Key]   = new Switch() { IsToggled = record[field.Key] == "true" || record[field.Key] == "1" };
-                        layout.Children.Add(CreateHorizontalLayoutForField(field.Value.label, (Switch)fields[field.Key]));
+                        layout.Children.Add(CreateHorizontalLayoutForField(field.Value.label, fields[field.Key]));
                         break;
                     case "enum":
                         var index           = 0;
@@ -85,14 +85,14 @@ namespace CaldaNo.Views
                         clearBtn.Clicked += OnResetClicked;
                         // The picker rides on the button so one shared handler knows which picker
                         // to clear.
-                        clearBtn.CommandParameter = ((Picker)fields[field.Key]);
+                        clearBtn.CommandParameter = fields[field.Key];
 
                         var boxLayout = new Grid();
                         boxLayout.ColumnSpacing = 0;
                         boxLayout.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
                         boxLayout.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(50) });
 
-                        boxLayout.Children.Add(((Picker)fields[field.Key]), 0, 0);
+                        boxLayout.Children.Add(fields[field.Key], 0, 0);
                         boxLayout.Children.Add(clearBtn, 1, 0);
                         layout.Children.Add(CreateVerticalLayoutForField(field.Value.label, boxLayout, field.Value.required));
 
@@ -144,7 +144,7 @@ namespace CaldaNo.Views
                             record[field.Key]   = ((Switch)fields[field.Key]).IsToggled ? "true" : "false";
                             break;
                         case "enum":
-                            var picker = ((Picker)fields[field.Key]);
+                            var picker = (Picker)fields[field.Key];
 
                             if (picker.SelectedIndex >= 0)
                             {

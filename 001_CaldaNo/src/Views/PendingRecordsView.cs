@@ -87,7 +87,7 @@ namespace CaldaNo.Views
 					((LoadingViewModel)BindingContext).IsLoading = true;
 					((LoadingViewModel)BindingContext).LoadingText = "Loading...";
 
-					app.currentProject = (await Storage.LoadProject (record.project));
+					app.currentProject = await Storage.LoadProject (record.project);
 					app.currentProjectUuid = record.project;
 				}
 

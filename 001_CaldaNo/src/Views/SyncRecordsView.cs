@@ -114,7 +114,7 @@ namespace CaldaNo.Views
 						// belongs to the current upload.
 						Http.UploadProgress = (long bytes, long? totalBytes) =>
 						{
-							int progress = (int)(((bytes / (double)totalBytes) * 100));
+							int progress = (int)(bytes / (double)totalBytes * 100);
 							vm.LoadingText = "Syncing Records\n" + (i+1) + " of " + records.Count + "\n" + progress + "%";
 						};
 

@@ -72,12 +72,12 @@ namespace CaldaNo.Views
 
             Content = listView;
 
-            ((ListView)Content).SetBinding(ListView.ItemsSourceProperty, "Results");
-            ((ListView)Content).ItemTapped += (sender, args) =>
+            listView.SetBinding(ListView.ItemsSourceProperty, "Results");
+            listView.ItemTapped += (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };
-            ((ListView)Content).ItemSelected += async (sender, args) =>
+            listView.ItemSelected += async (sender, args) =>
             {
                 Taxon taxon = args.SelectedItem as Taxon;
 

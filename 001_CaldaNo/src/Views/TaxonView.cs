@@ -108,11 +108,11 @@ namespace CaldaNo.Views
 
 			Content = listView;
 
-			((ListView)Content).ItemTapped += (sender, args) =>
+			listView.ItemTapped += (sender, args) =>
 			{
 				((ListView)sender).SelectedItem = null;
 			};
-			((ListView)Content).ItemSelected += async (sender, args) =>
+			listView.ItemSelected += async (sender, args) =>
 			{
 				Taxon taxon = args.SelectedItem as Taxon;
 

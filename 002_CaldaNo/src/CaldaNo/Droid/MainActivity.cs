@@ -19,8 +19,8 @@ namespace CaldaNo.Droid
 
             // The screen size must be set before LoadApplication, so the shared app can read it
             // while building its first page.
-            App.ScreenWidth = (int)(Resources.DisplayMetrics.WidthPixels);
-            App.ScreenHeight = (int)(Resources.DisplayMetrics.HeightPixels);
+            App.ScreenWidth = Resources.DisplayMetrics.WidthPixels;
+            App.ScreenHeight = Resources.DisplayMetrics.HeightPixels;
             App.ScaleFactor = Resources.DisplayMetrics.Density;
             App.ActualWidth = App.ScreenWidth;
 

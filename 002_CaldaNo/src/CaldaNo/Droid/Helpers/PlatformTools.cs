@@ -65,9 +65,9 @@ namespace CaldaNo.Droid.Helpers
                     options.InJustDecodeBounds = true;
                     options.InPurgeable = true;
 
-                    using (var _ = options)
+                    using (options)
                     {
-                        using (var __ = BitmapFactory.DecodeFile(source, options))
+                        using (BitmapFactory.DecodeFile(source, options))
                         {
                             int scale = 1;
                             // Doubles the sample size until the decoded width fits: a 4000px image
@@ -88,7 +88,7 @@ namespace CaldaNo.Droid.Helpers
                                     // Keeps the aspect ratio: a 500x1000 bitmap resized to width
                                     // 250 gets height 500.
                                     double aspect = (double)width / bmp.GetBitmapInfo().Width;
-                                    int height = (int)((aspect * bmp.GetBitmapInfo().Height));
+                                    int height = (int)(aspect * bmp.GetBitmapInfo().Height);
 
                                     // Very tall images are limited to 2048 high and their width is
                                     // reduced in the same ratio.
@@ -106,8 +106,8 @@ namespace CaldaNo.Droid.Helpers
                                             // Quality 90 out of 100; an existing file at the
                                             // destination is overwritten.
                                             b.Compress(Bitmap.CompressFormat.Jpeg, 90, stream);
-                                        };
-                                    };
+                                        }
+                                    }
                                 }
                             }
                         }

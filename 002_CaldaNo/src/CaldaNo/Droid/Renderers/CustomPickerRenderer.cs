@@ -49,8 +49,7 @@ namespace CaldaNo.Droid.Renderers
         /// </summary>
         protected float DpToPixels(float dp)
         {
-            DisplayMetrics mDisplayMetrics = context.Resources.DisplayMetrics;
-            return TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, mDisplayMetrics);
+            return TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, context.Resources.DisplayMetrics);
         }
     }
 }
