@@ -37,9 +37,7 @@ namespace CaldaNo.ViewModels
             set
             {
                 _boundaries = value;
-                // Raises "taxa" rather than "boundaries", so bindings to boundaries are not told
-                // when this property is replaced.
-                OnPropertyChanged("taxa");
+                OnPropertyChanged("boundaries");
             }
         }
 

@@ -19,7 +19,7 @@ namespace CaldaNo.ViewModels
             set
             {
                 _rank = value;
-                OnPropertyChanged("title");
+                OnPropertyChanged("rank");
             }
             get
             {

@@ -62,8 +62,7 @@ namespace CaldaNo.ViewModels
             }
 
             record.vouchers.Add(voucher);
-            // The name raised here is "Vouchers", while the bound property is "vouchers".
-            OnPropertyChanged("Vouchers");
+            OnPropertyChanged("vouchers");
             OnPropertyChanged("haveEnoughVouchers");
             OnPropertyChanged("canAddVoucher");
             return true;
@@ -72,7 +71,7 @@ namespace CaldaNo.ViewModels
         public async Task<bool> RemoveVoucher(Voucher voucher)
         {
             record.vouchers.Remove(voucher);
-            OnPropertyChanged("Vouchers");
+            OnPropertyChanged("vouchers");
             OnPropertyChanged("haveEnoughVouchers");
             OnPropertyChanged("canAddVoucher");
             return true;
