@@ -13,7 +13,7 @@ using Record = CaldaNo.Models.Record;
 
 namespace CaldaNo.Tests
 {
-    /// <summary>The rules and error paths the jobs rest on.</summary>
+    /// <summary>The rules and error paths the flows in FlowTests rest on.</summary>
     public class RuleTests
     {
         [Fact]
@@ -153,7 +153,7 @@ namespace CaldaNo.Tests
                 for (var i = 0; i < 2; i++)
                 {
                     var photo = Path.Combine(Server.Temp("voucher"), "p.jpg");
-                    File.Copy(JobTests.Photo, photo);
+                    File.Copy(FlowTests.Photo, photo);
                     r.vouchers.Add(new Voucher(r, photo, Voucher.Type.Photo));
                 }
                 Storage.SaveRecord(r).Wait();

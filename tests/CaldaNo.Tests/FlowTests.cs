@@ -6,12 +6,12 @@ using Xunit;
 
 namespace CaldaNo.Tests
 {
-    /// <summary>One test a job, driven through the app's pages as App joins them.</summary>
-    public class JobTests
+    /// <summary>One test for each thing a user does, driven through the app's pages as App joins them.</summary>
+    public class FlowTests
     {
         internal static readonly string Photo = Path.Combine(Server.Temp("photo"), "photo.jpg");
 
-        static JobTests()
+        static FlowTests()
         {
             File.WriteAllBytes(Photo, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
         }
